@@ -6,6 +6,8 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.IO;
 
+namespace Obrevex.Extensions
+{
 /// <summary>
 /// General extensions and helper methods.
 /// </summary>
@@ -287,4 +289,5 @@ public static class ObrevexExtensions
     {
         g.FillEllipse(b, x - r, y - r, r * 2, r * 2);
     }
+}
 }
