@@ -50,8 +50,7 @@ namespace Obrevex.CALCnet
                     {
                         calcID[i / 2] = byte.Parse(Encoding.ASCII.GetString(temp, i, 2), NumberStyles.HexNumber);
                     }
-                    // No packet is built for this type, so the method returns null even after
-                    // parsing.
+                    ret = new CalcPacket(calcID);
                     break;
                 case CALCnetPacket.PacketType.Directed:
                     if (temp.Length < 14)
@@ -76,22 +75,20 @@ namespace Obrevex.CALCnet
                         break;
                     }
                     byte hubLength = temp[0];
-                    // Needs the name bytes plus the length byte and the byte at hubLength + 1
-                    // before the second length at hubLength + 2.
-                    if (temp.Length < hubLength + 3)
+                    // Needs the length byte and the name bytes before the second length at
+                    // hubLength + 1.
+                    if (temp.Length < hubLength + 2)
                     {
                         break;
                     }
                     string hubName = Encoding.ASCII.GetString(temp.SubArray(1, hubLength));
-                    // The second length sits at hubLength + 2, so the byte at hubLength + 1 is
-                    // skipped. The JoinPacket constructor writes this length at hubLength + 1 with
-                    // no gap.
-                    byte localLength = temp[hubLength + 2];
-                    if (temp.Length - (hubLength + 3) < localLength)
+                    // The second length follows the hub name with no gap, as JoinPacket writes it.
+                    byte localLength = temp[hubLength + 1];
+                    if (temp.Length - (hubLength + 2) < localLength)
                     {
                         break;
                     }
-                    string localClient = Encoding.ASCII.GetString(temp.SubArray(hubLength + 3, localLength));
+                    string localClient = Encoding.ASCII.GetString(temp.SubArray(hubLength + 2, localLength));
                     ret = new JoinPacket(hubName, localClient);
                     break;
                 default:
