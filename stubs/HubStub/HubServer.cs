@@ -113,6 +113,7 @@ namespace HubStub
         {
             lock (connections)
             {
+                var sameHub = connections.Where(c => from.Hub != null && c.Hub == from.Hub);
                 switch (message[2])
                 {
                     case 0x6A:
@@ -122,11 +123,11 @@ namespace HubStub
                         from.CalcID = Encoding.ASCII.GetString(message, 3, message.Length - 3).ToUpperInvariant();
                         break;
                     case 0x62:
-                        Send(message, connections.Where(c => c != from && from.Hub != null && c.Hub == from.Hub));
+                        Send(message, sameHub.Where(c => c != from));
                         break;
                     case 0x66:
                         string to = message.SubArray(5, 5).AsString();
-                        Send(message, connections.Where(c => from.Hub != null && c.Hub == from.Hub && c.CalcID == to));
+                        Send(message, sameHub.Where(c => c.CalcID == to));
                         break;
                 }
             }
