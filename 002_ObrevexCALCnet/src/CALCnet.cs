@@ -8,8 +8,7 @@ using Obrevex.Extensions;
 namespace Obrevex.CALCnet
 {
     /// <summary>
-    /// TCP client for one hub connection; the socket is created once and reused across Connect
-    /// calls.
+    /// TCP client for one hub connection; each reconnect closes the socket and opens a new one.
     /// </summary>
     public class CALCnet
     {
@@ -37,18 +36,18 @@ namespace Obrevex.CALCnet
         }
 
         /// <summary>
-        /// Reconnecting first disconnects with reuse allowed. The join must go before the
-        /// calculator ID announcement.
+        /// Reconnecting first closes the old socket and opens a new one. The join must go before
+        /// the calculator ID announcement. Returns false when either could not be sent.
         /// </summary>
-        public void Connect()
+        public bool Connect()
         {
             if (Gcn.Connected)
             {
-                Gcn.Disconnect(true);
+                Gcn.Close();
+                Gcn = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             }
             Gcn.Connect(Server, Port);
-            SendPacket(new JoinPacket(HubName, LocalName));
-            SendPacket(new CalcPacket(CalcID));
+            return SendPacket(new JoinPacket(HubName, LocalName)) && SendPacket(new CalcPacket(CalcID));
         }
 
         public bool SendPacket(CALCnetPacket packet)
@@ -108,9 +107,18 @@ namespace Obrevex.CALCnet
             byte[] buffer = new byte[3];
             try
             {
-                // The header read does not check how many bytes arrived, so a short read leaves
-                // zeros in the remaining header bytes.
-                Gcn.Receive(buffer, 3, SocketFlags.Partial);
+                // The header can arrive in pieces, so this reads until all 3 bytes are in.
+                int headerGot = 0;
+                do
+                {
+                    int part = Gcn.Receive(buffer, headerGot, 3 - headerGot, SocketFlags.Partial);
+                    if (part == 0)
+                    {
+                        return null;
+                    }
+                    headerGot += part;
+                }
+                while (headerGot < 3);
             }
             catch
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using HubStub;
 using Obrevex.CALCnet;
@@ -95,6 +97,29 @@ namespace ObrevexCALCnet.Tests
             CALCnet client = Join("lab", 1);
             hub.Dispose();
             Assert.Null(client.GetData());
+        }
+
+        [Fact]
+        public void GetDataReadsAHeaderThatArrivesInPieces()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new CALCnet("lab", "client1", "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, new byte[5]);
+            client.Connect();
+            using (Socket server = listener.AcceptSocket())
+            {
+                server.NoDelay = true;
+                server.Send(new byte[] { 2 });
+                new Thread(() =>
+                {
+                    Thread.Sleep(200);
+                    server.Send(new byte[] { 0, 0x62, 0x68, 0x69 });
+                }).Start();
+                var packet = client.GetData();
+                Assert.Equal(CALCnetPacket.PacketType.Broadcast, packet.Type);
+                Assert.Equal(new byte[] { 0x68, 0x69 }, packet.Payload);
+            }
+            listener.Stop();
         }
 
         [Fact]
