@@ -9,7 +9,7 @@ using Xunit;
 namespace ObrevexCALCnet.Tests
 {
     /// <summary>
-    /// Jobs 1 to 4 and 7: CALCnet against the hub stand-in on a free 127.0.0.1 port. A frame that
+    /// CALCnet against the hub stand-in on a free 127.0.0.1 port. A frame that
     /// must not arrive is shown missing by a later frame that arrives first.
     /// </summary>
     public class CALCnetTests : IDisposable

@@ -6,7 +6,7 @@ using Xunit;
 namespace ObrevexCALCnet.Tests
 {
     /// <summary>
-    /// Jobs 8 to 13: the helpers of ObrevexExtensions.
+    /// The helpers of ObrevexExtensions.
     /// </summary>
     public class ExtensionsTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ObrevexCALCnet.Tests
 {
     /// <summary>
-    /// Jobs 5 and 6: building, framing and decoding packets.
+    /// Building, framing and decoding packets.
     /// </summary>
     public class PacketTests
     {
