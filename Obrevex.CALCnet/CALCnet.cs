@@ -134,16 +134,9 @@ namespace Obrevex.CALCnet
             int totalGot = 0;
             do
             {
-                try
-                {
-                    // Each pass writes from the start of the buffer, and only the first got bytes
-                    // are copied out, so the chunks are appended in order.
-                    got = Gcn.Receive(buffer, temp.Size - totalGot, SocketFlags.Partial);
-                }
-                catch
-                {
-                    throw;
-                }
+                // Each pass writes from the start of the buffer, and only the first got bytes
+                // are copied out, so the chunks are appended in order.
+                got = Gcn.Receive(buffer, temp.Size - totalGot, SocketFlags.Partial);
                 if (got == 0)
                 {
                     return null;
