@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Obrevex.CALCnet;
 using Obrevex.Extensions;
 
 namespace HubStub
@@ -114,18 +115,18 @@ namespace HubStub
             lock (connections)
             {
                 var sameHub = connections.Where(c => from.Hub != null && c.Hub == from.Hub);
-                switch (message[2])
+                switch ((CALCnetPacket.PacketType)message[2])
                 {
-                    case 0x6A:
+                    case CALCnetPacket.PacketType.Join:
                         from.Hub = Encoding.ASCII.GetString(message, 4, message[3]);
                         break;
-                    case 0x63:
+                    case CALCnetPacket.PacketType.Calculator:
                         from.CalcID = Encoding.ASCII.GetString(message, 3, message.Length - 3).ToUpperInvariant();
                         break;
-                    case 0x62:
+                    case CALCnetPacket.PacketType.Broadcast:
                         Send(message, sameHub.Where(c => c != from));
                         break;
-                    case 0x66:
+                    case CALCnetPacket.PacketType.Directed:
                         string to = message.SubArray(5, 5).AsString();
                         Send(message, sameHub.Where(c => c.CalcID == to));
                         break;
